@@ -1,0 +1,9 @@
+namespace ACM.Persistance.Entities
+{
+    public interface IEntity
+    {
+        long GetId();
+
+        void OnGenId(long id);
+    }
+}

@@ -1,0 +1,29 @@
+using ACM.Persistance.Entities;
+using iBoxDB.LocalServer;
+using UnityEngine;
+
+namespace ACM.Persistance.Helpers
+{
+	public class BoxDbHelper
+	{
+		public static DB BuildDatabase(long dbNumber)
+		{
+			try
+			{
+				DB.Root(Application.persistentDataPath);
+			}
+			catch (System.Exception e)
+			{
+				Debug.Log("BoxDbHelper " + e);
+			}
+
+			var db = new DB(dbNumber);
+
+			db.GetConfig()
+				.EnsureTable<RequestEntity>("Request", "Id");
+
+			return db;
+		}
+
+	}
+}

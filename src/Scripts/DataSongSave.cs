@@ -1,0 +1,24 @@
+using iBoxDB.LocalServer;
+using UnityEngine;
+using UnityEngine.SocialPlatforms;
+
+namespace Evvezo.ACM
+{
+	public class SafeDataSave
+	{
+		public byte[] data;
+		public string filePath;
+		public bool isAbsolutePath;
+		
+		public SafeDataSave(byte[] _data, string _filePath, bool _isAbsolutePath)
+		{
+			data = _data;
+			filePath = _filePath;
+			isAbsolutePath = _isAbsolutePath;
+		}
+
+		public SafeDataSave()
+		{
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Evvezo.ACM
+{
+    public class ResourceLoaderManager : SingletonAcm<ResourceLoaderManager>
+    {
+       
+
+    }
+}
