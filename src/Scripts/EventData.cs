@@ -9,6 +9,7 @@ public class EventData: SingletonAcm<EventData>
 	public static string FIRST_OPEN = "FirstOpen";
 	public static string STATUS_CACHE_EVENT = "StatusCacheEvent";
 	public static string DEVICE_ADVERTISING_ID = "DeviceAdvertisingId";
+	public static string REQUEST_TABLE_NAME = "Request";
 
 	public static string GOOGLE_FILE 	= "https://media.example/ACS/media/";
 	public static string URL_API_REQUEST 	= "https://events.example/initEvent";

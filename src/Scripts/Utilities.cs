@@ -275,7 +275,7 @@ namespace Evvezo.ACM
             }
             else
             {
-                DeleteFile(GetWritablePath(filePath), false);
+                DeleteFile(GetWritablePath(filePath), true);
             }
         }
 

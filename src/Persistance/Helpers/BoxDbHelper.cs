@@ -6,7 +6,7 @@ namespace ACM.Persistance.Helpers
 {
 	public class BoxDbHelper
 	{
-		public static DB BuildDatabase(long dbNumber)
+		public static DB BuildDatabase(long dbNumber = 1)
 		{
 			try
 			{

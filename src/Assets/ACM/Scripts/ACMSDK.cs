@@ -6,7 +6,6 @@ using Evvezo.ACM;
 using ACM.Persistance.Dao;
 using ACM.Persistance.Entities;
 using ACM.Persistance.Helpers;
-using ACM.Persistance.Queue;
 using ACM.Persistance.Repositories;
 using iBoxDB.LocalServer;
 using UnityEngine;
