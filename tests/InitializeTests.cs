@@ -20,6 +20,11 @@ namespace Tests
             Assert.Equal(new[] { "1001", "1002" }, config.data.Select(song => song.song_id));
             Assert.Equal(File.ReadAllText(ServerFile("Config/v1/demo/ACM_Config.json")),
                 File.ReadAllText(Utilities.GetWritablePath("ACM_Config.json")));
+
+            Time.timeScale = 100;
+            RunUntil(() => failures > 0, 0.5);
+            Assert.Equal(1, successes);
+            Assert.Equal(0, failures);
         }
 
         [Fact]

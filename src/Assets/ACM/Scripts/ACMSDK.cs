@@ -80,7 +80,6 @@ namespace Evvezo.ACM
             }
 
 
-            TimeOutGetFileConfigCoroutine = TimeOutGetFileConfig();
             TimeOutMp3CheckReadyCoroutine = TimeOutMp3CheckReady();
             TimeOutMidiCheckReadyCoroutine = TimeOutMidiCheckReady();
             TimeOutGetFileMp3Coroutine = TimeOutGetFileMp3();
