@@ -36,7 +36,7 @@ namespace Tests
 
             Assert.True(RunUntil(() => Events().Length == 2));
             Assert.Equal(new[] { "/initEvent\t{\"queued\":1}", "/initEvent\t{\"added\":2}" }, Events());
-            RunUntil(() => false, 0.3);
+            RunUntil(() => false, 1);
             Application.Quit();
             Assert.Empty(Stored());
         }
