@@ -28,7 +28,7 @@ namespace UnityEngine.Networking
         public string url { get; }
         public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; }
-        public long responseCode { get; private set; }
+        private long responseCode;
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
 
