@@ -147,9 +147,9 @@ namespace iBoxDB.LocalServer
         private bool Put(string tableName, object obj, bool exists)
         {
             Table table = TableOf(tableName);
-            string row = JsonSerializer.Serialize(obj, table.type, options);
-            object key = table.KeyOf(row);
+            object key = table.key.GetValue(obj);
             if (table.rows.ContainsKey(key) != exists) return false;
+            string row = JsonSerializer.Serialize(obj, table.type, options);
             table.rows[key] = row;
             Write("put", tableName, row);
             return true;
