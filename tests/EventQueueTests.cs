@@ -1,5 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using ACM.Persistance.Dao;
 using ACM.Persistance.Entities;
 using ACM.Persistance.Helpers;
@@ -39,6 +44,45 @@ namespace Tests
             RunUntil(() => false, 1);
             Application.Quit();
             Assert.Empty(Stored());
+        }
+
+        [Fact]
+        public void AnEventTheServerRefusesStaysQueuedAndOnlyTheTakenOnesLeave()
+        {
+            List<string> taken = new List<string>();
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            HttpListener events = new HttpListener();
+            events.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            events.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context = events.GetContext();
+                        string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                        lock (taken) { if (body != "data=refused") taken.Add(body); }
+                        context.Response.StatusCode = body == "data=refused" ? 500 : 200;
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "events.example=127.0.0.1:" + port);
+
+            Stored("refused", "a", "b");
+            Sdk();
+            Time.timeScale = 100;
+            RunUntil(() => false, 1);
+            Application.Quit();
+            events.Close();
+
+            Assert.Equal(new[] { "data=a", "data=b" }, taken);
+            Assert.Equal(new[] { "refused" }, Stored());
         }
 
         [Fact]

@@ -56,6 +56,20 @@ namespace Tests
         }
 
         [Fact]
+        public void AFailedDownloadWithoutALocalCopyFailsWithoutWaitingForTheTimeout()
+        {
+            ACMSDK sdk = Sdk();
+            Init(sdk);
+            File.Delete(Utilities.GetWritablePath("ACM_Config.json"));
+            StopServer();
+            string failure = null;
+            sdk.Initialize("demo", reason => failure = reason, config => { });
+
+            Assert.True(RunUntil(() => failure != null));
+            Assert.Equal(EventCallback.parse_config_failed, failure);
+        }
+
+        [Fact]
         public void ALocalCopyAnswersAtOnceWritablePathFirst()
         {
             Write(Path.Combine(Application.streamingAssetsPath, "ACM_Config.json"),
@@ -69,6 +83,11 @@ namespace Tests
             Assert.Equal("ACM Demo", Share.GetInHouseAcmInitConfig().game_name);
             sdk.Initialize("demo", reason => answers += "fail ", config => answers += config.game_name + " ");
             Assert.Equal("Streaming ACM Demo ", answers);
+
+            // On Android the StreamingAssets copy sits in the player's package, read through a jar: URL.
+            Application.platform = RuntimePlatform.Android;
+            sdk.Initialize("demo", reason => answers += "fail ", config => answers += config.game_name + " ");
+            Assert.Equal("Streaming ACM Demo Streaming ", answers);
         }
     }
 }

@@ -32,12 +32,19 @@ namespace Tests
         }
 
         [Fact]
-        public void Mp3AskedBeforeTheConfigArrivesLoadsTheConfigFirst()
+        public void SongFilesAskedBeforeTheConfigArrivesLoadTheConfigFirstAndAnswerOnce()
         {
             ACMSDK sdk = ACMSDK.Instance;
             sdk.Initialize("demo", reason => { }, config => { });
-            string path = Fetch(sdk.GetFileMp3, "1002");
-            Assert.Equal(File.ReadAllBytes(ServerFile("Content/songs/river_song.mp3")), File.ReadAllBytes(path));
+            string answers = "";
+            sdk.GetFileMp3("1002", reason => answers += "mp3 fail ", (info, path) => answers += Path.GetFileName(path) + " ");
+            sdk.GetFileMidi("1002", reason => answers += "midi fail ", (info, path) => answers += Path.GetFileName(path) + " ");
+            Assert.True(RunUntil(() => answers.Split(' ').Length > 2, 20));
+            Assert.Equal(File.ReadAllBytes(ServerFile("Content/songs/river_song.mp3")), File.ReadAllBytes(Utilities.GetWritablePath("river_song.mp3")));
+
+            UnityEngine.Time.timeScale = 100;
+            RunUntil(() => false, 0.5);
+            Assert.Equal(new[] { "", "river_song.blueprint", "river_song.mp3" }, answers.Split(' ').OrderBy(answer => answer));
         }
 
         [Fact]

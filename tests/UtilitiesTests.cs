@@ -42,6 +42,14 @@ namespace Tests
             Utilities.AutoSaveSafeFile();
             Assert.Equal(new byte[] { 2 }, Utilities.LoadFile("config.json"));
             Assert.Empty(Utilities.dicCacheSafeLater);
+
+            // A save that waits, then a newer one written at once: the waiting one is stale and is dropped.
+            Utilities.SaveFile(new byte[] { 3 }, "config.json");
+            Thread.Sleep(1100);
+            Utilities.SaveFile(new byte[] { 4 }, "config.json");
+            Thread.Sleep(1100);
+            Utilities.AutoSaveSafeFile();
+            Assert.Equal(new byte[] { 4 }, Utilities.LoadFile("config.json"));
         }
 
         [Fact]

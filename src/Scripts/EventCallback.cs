@@ -8,7 +8,7 @@ public class EventCallback: MonoBehaviour
 	public static EventCallback instance;
 	public static EventCallback Instance {
 		get {
-			if(instance == null) instance = new EventCallback();
+			if(instance == null) instance = new GameObject().AddComponent<EventCallback>();
 			return instance;
 		}
 	}

@@ -87,7 +87,7 @@ namespace Evvezo.ACM
 
 			var jsonFile = "";
 			var localFile = GetApplicationStreamingPath(fileNameLocal);
-		    if (System.IO.File.Exists(localFile))
+		    if (IsAndroid || System.IO.File.Exists(localFile))
 		    {
 				Debug.Log("Streamming Asset "+localFile);
 		        if (IsAndroid)
@@ -199,6 +199,7 @@ namespace Evvezo.ACM
 			if (currentTick - prevTick > timeUnit || prevTick > currentTick)
 			{
 				dicSaveTime[filePath] = currentTick;
+				dicCacheSafeLater.Remove(filePath);
 			}
 			else
 			{

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's web requests (UnityEngine.Networking.UnityWebRequest, DownloadHandlerBuffer,
 // UnityEngine.WWWForm and UnityEngine.WWW): real requests, handed on to HttpClient, for http(s) and file:// URLs.
+// An Android player's jar:file://...!/assets/NAME (its StreamingAssets) is read from Application.streamingAssetsPath.
 // The setting UNITY_HOST_MAP ("host=address:port,...") sends a request for a mapped host to that address
 // on this machine over plain HTTP, with the same path.
 using System;
@@ -81,6 +82,10 @@ namespace UnityEngine.Networking
                 if (url.StartsWith("file://"))
                 {
                     data = File.ReadAllBytes(url.Substring("file://".Length));
+                }
+                else if (url.StartsWith("jar:file://"))
+                {
+                    data = File.ReadAllBytes(Path.Combine(Application.streamingAssetsPath, url.Substring(url.IndexOf("!/assets/") + "!/assets/".Length)));
                 }
                 else
                 {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using ACM.Persistance.Dao;
 using ACM.Persistance.Entities;
 using UnityEngine;
@@ -37,6 +38,12 @@ namespace ACM.Persistance.Repositories
 			var entity = TEntities.Dequeue();
 			_dao.Remove(entity.GetId());
 			return entity;
+		}
+
+		public virtual void Remove(TEntity entity)
+		{
+			TEntities = new Queue<TEntity>(TEntities.Where(item => item != entity));
+			_dao.Remove(entity.GetId());
 		}
 
 		public virtual void Clear()

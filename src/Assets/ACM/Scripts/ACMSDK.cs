@@ -139,7 +139,7 @@ namespace Evvezo.ACM
                             {
                                 if (callback != null)
                                 {
-                                    requestRepo.Dequeue();
+                                    requestRepo.Remove(request);
                                 }
                             }, 10, 1f));
                     }
@@ -373,6 +373,7 @@ namespace Evvezo.ACM
                     , delegate (ExtraInfoDownload resultCallback)
                     {
                         if (OnEventGetFileMp3Fail == null) return;
+                        StopTimeOutGetFileMp3Coroutine();
 
                         if (resultCallback != null && string.IsNullOrEmpty(resultCallback.error))
                         {
@@ -494,6 +495,7 @@ namespace Evvezo.ACM
                     , delegate (ExtraInfoDownload resultCallback)
                     {
                         if (OnEventGetFileMidiFail == null) return;
+                        StopTimeOutGetFileMidiCoroutine();
 
                         if (resultCallback != null && string.IsNullOrEmpty(resultCallback.error))
                         {

@@ -96,7 +96,7 @@ namespace Evvezo.ACM
                     }
                 }
                 else {
-                    Debug.Log("Downloading Config failed " + resultCallback.error);
+                    Debug.Log("Downloading Config failed " + resultCallback?.error);
                     if (!isLocal) {
                         onInitComplete.Invoke(null, EventCallback.getConfigNull);
                         SendEventConfigFail(EventCallback.getConfigNull);
