@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using ACM.Persistance.Dao;
 using ACM.Persistance.Entities;
@@ -50,10 +49,7 @@ namespace Tests
         public void AnEventTheServerRefusesStaysQueuedAndOnlyTheTakenOnesLeave()
         {
             List<string> taken = new List<string>();
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = FreePort();
             HttpListener events = new HttpListener();
             events.Prefixes.Add("http://127.0.0.1:" + port + "/");
             events.Start();

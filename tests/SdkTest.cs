@@ -32,10 +32,7 @@ namespace Tests
             {
                 Write(Path.Combine(ServerRoot, Path.GetRelativePath(data, file)), File.ReadAllBytes(file));
             }
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            Port = FreePort();
             server = new Server(ServerRoot, Port, Path.Combine(Root, "events.log"));
             server.Start();
             Environment.SetEnvironmentVariable("UNITY_HOST_MAP",
@@ -46,6 +43,15 @@ namespace Tests
         {
             server.Stop();
             Directory.Delete(Root, true);
+        }
+
+        protected static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         protected void StopServer()
