@@ -27,7 +27,7 @@ namespace Evvezo.ACM
         private string urlGetConfig = "";
 
         private string keyAcm { get; set; }
-        private ACMProvider interstitialProviders = new ACMProvider();
+        private ACMProvider provider = new ACMProvider();
 
         private string songId = "";
         private int indexTimeout = 1;
@@ -171,7 +171,7 @@ namespace Evvezo.ACM
             OnEventInitSuccess = onInitSuccess;
             StartTimeOutGetFileConfigCoroutine();
 
-            StartCoroutine(interstitialProviders.Initialize(OnCompleteInit, keyAcm, urlGetConfig));
+            StartCoroutine(provider.Initialize(OnCompleteInit, keyAcm, urlGetConfig));
         }
 
         public string GetRandomSong()
@@ -247,7 +247,7 @@ namespace Evvezo.ACM
             else
             {
                 Share.SetPlayTypeGetFile("not_replay");
-                interstitialProviders.GetFileMp3(GetFileMp3Complete, songID, indexTimeout);
+                provider.GetFileMp3(GetFileMp3Complete, songID, indexTimeout);
             }
         }
 
@@ -267,7 +267,7 @@ namespace Evvezo.ACM
             OnEventGetFileMidiFail = onGetFileMidiFail;
             OnEventGetFileMidiSuccess = onGetFileMidiSuccess;
 
-            songId = "" + songID;
+            songId = songID;
             timeBeginMidi = System.DateTime.Now;
 
             SendEventGetMidiStart(songId);
@@ -278,7 +278,7 @@ namespace Evvezo.ACM
             else
             {
                 Share.SetPlayTypeGetFile("not_replay");
-                interstitialProviders.GetFileMidi(GetFileMidiComplete, songID, indexTimeout);
+                provider.GetFileMidi(GetFileMidiComplete, songID, indexTimeout);
             }
         }
 
@@ -286,7 +286,7 @@ namespace Evvezo.ACM
         {
             StartTimeOutGetFileConfigCoroutine();
 
-            yield return StartCoroutine(interstitialProviders.Initialize(OnCompleteInit, keyAcm, urlGetConfig));
+            yield return StartCoroutine(provider.Initialize(OnCompleteInit, keyAcm, urlGetConfig));
 
             if (!CheckFileConfig())
             {
@@ -297,7 +297,7 @@ namespace Evvezo.ACM
             {
                 StopTimeOutCheckMp3ReadyCoroutine();
                 StartTimeOutGetFileMp3Coroutine();
-                interstitialProviders.GetFileMp3(GetFileMp3Complete, songId, indexTimeout);
+                provider.GetFileMp3(GetFileMp3Complete, songId, indexTimeout);
             }
         }
 
@@ -305,7 +305,7 @@ namespace Evvezo.ACM
         {
             StartTimeOutGetFileConfigCoroutine();
 
-            yield return StartCoroutine(interstitialProviders.Initialize(OnCompleteInit, keyAcm, urlGetConfig));
+            yield return StartCoroutine(provider.Initialize(OnCompleteInit, keyAcm, urlGetConfig));
 
             if (!CheckFileConfig())
             {
@@ -316,7 +316,7 @@ namespace Evvezo.ACM
             {
                 StopTimeOutCheckMidiReadyCoroutine();
                 StartTimeOutGetFileMidiCoroutine();
-                interstitialProviders.GetFileMidi(GetFileMidiComplete, songId, indexTimeout);
+                provider.GetFileMidi(GetFileMidiComplete, songId, indexTimeout);
             }
         }
 
@@ -441,7 +441,7 @@ namespace Evvezo.ACM
             {
                 if (!string.IsNullOrEmpty(songId))
                 {
-                    interstitialProviders.GetFileMp3(GetFileMp3Complete, songId, indexTimeout);
+                    provider.GetFileMp3(GetFileMp3Complete, songId, indexTimeout);
                 }
             }
         }
@@ -565,7 +565,7 @@ namespace Evvezo.ACM
             {
                 if (!string.IsNullOrEmpty(songId))
                 {
-                    interstitialProviders.GetFileMidi(GetFileMidiComplete, songId, indexTimeout);
+                    provider.GetFileMidi(GetFileMidiComplete, songId, indexTimeout);
                 }
             }
         }
@@ -573,28 +573,28 @@ namespace Evvezo.ACM
         private void SendEventConfigFail(string reason)
         {
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventConfigFail(reason);
+            provider.SendEventConfigFail(reason);
         }
 
         public void SendEventSongRequest(string songID)
         {
             Utilities.OnTrace("Trigger SendEventSongRequest");
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventSongRequest(songID);
+            provider.SendEventSongRequest(songID);
         }
 
         public void SendEventSongStart(string songID, int level, string unlock)
         {
             Utilities.OnTrace("Trigger SendEventSongStart");
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventSongStart(songID, level, unlock);
+            provider.SendEventSongStart(songID, level, unlock);
         }
 
         public void SendEventSongEnd(string songID, int level, string unlock)
         {
             Utilities.OnTrace("Trigger SendEventSongEnd");
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventSongEnd(songID, level, unlock);
+            provider.SendEventSongEnd(songID, level, unlock);
         }
 
         public void SendEventSongResult(string songID, int level, string unlock, int playtime)
@@ -602,35 +602,35 @@ namespace Evvezo.ACM
             Utilities.OnTrace("Trigger SendEventSongResult");
             Share.SetPlayTypeGetFile("replay");
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventSongResult(songID, level, unlock, playtime);
+            provider.SendEventSongResult(songID, level, unlock, playtime);
         }
 
         public void SendEventSongFail(string songID, int level, string unlock)
         {
             Utilities.OnTrace("Trigger SendEventSongFail");
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventSongFail(songID, level, unlock);
+            provider.SendEventSongFail(songID, level, unlock);
         }
 
         private void SendEventGetMp3Start(string songID)
         {
             Utilities.OnTrace("Trigger SendEventGetMp3Start");
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventGetMp3Start(songID);
+            provider.SendEventGetMp3Start(songID);
         }
 
         private void SendEventDownloadContentMp3Start(string songID)
         {
             Utilities.OnTrace("Trigger SendEventDownloadContentMp3Start");
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventDownloadContentMp3Start(songID);
+            provider.SendEventDownloadContentMp3Start(songID);
         }
 
         private void SendEventGetMp3Success(string songID, int responseTime = 0, int retryTime = 0)
         {
             Utilities.OnTrace("Trigger SendEventGetMp3Success");
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventGetMp3Success(songID, responseTime, retryTime);
+            provider.SendEventGetMp3Success(songID, responseTime, retryTime);
         }
 
         private void SendEventDownloadContentMp3Finish(string songID,
@@ -638,42 +638,42 @@ namespace Evvezo.ACM
         {
             Utilities.OnTrace("Trigger SendEventDownloadContentMp3Finish");
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventDownloadContentMp3Finish(songID, responseTime, retryTime);
+            provider.SendEventDownloadContentMp3Finish(songID, responseTime, retryTime);
         }
 
         private void SendEventStartDownloadMp3Link(string songID, string url)
         {
             Utilities.OnTrace("Trigger SendEventStartDownloadMp3Link");
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventStartDownloadMp3Link(songID, url);
+            provider.SendEventStartDownloadMp3Link(songID, url);
         }
 
         private void SendEventGetMp3Fail(string songID, string reason)
         {
             Utilities.OnTrace("Trigger SendEventGetMp3Fail");
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventGetMp3Fail(songID, reason);
+            provider.SendEventGetMp3Fail(songID, reason);
         }
 
         private void SendEventGetMidiStart(string songID)
         {
             Utilities.OnTrace("Trigger SendEventGetMidiStart");
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventGetMidiStart(songID);
+            provider.SendEventGetMidiStart(songID);
         }
 
         private void SendEventDownloadContentMidiStart(string songID)
         {
             Utilities.OnTrace("Trigger SendEventDownloadContentMidiStart");
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventDownloadContentMidiStart(songID);
+            provider.SendEventDownloadContentMidiStart(songID);
         }
 
         private void SendEventGetMidiSuccess(string songID, int responseTime = 1, int retryTime = 1)
         {
             Utilities.OnTrace("Trigger SendEventGetMidiSuccess");
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventGetMidiSuccess(songId, responseTime, retryTime);
+            provider.SendEventGetMidiSuccess(songId, responseTime, retryTime);
         }
 
         private void SendEventDownloadContentMidiFinish(string songID, int responseTime = 1,
@@ -681,28 +681,28 @@ namespace Evvezo.ACM
         {
             Utilities.OnTrace("Trigger SendEventDownloadContentMidiFinish");
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventDownloadContentMidiFinish(songID, responseTime, retryTime);
+            provider.SendEventDownloadContentMidiFinish(songID, responseTime, retryTime);
         }
 
         private void SendEventStartDownloadMidiLink(string songID, string url)
         {
             Utilities.OnTrace("Trigger SendEventStartDownloadMidiLink");
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventStartDownloadMidiLink(songID, url);
+            provider.SendEventStartDownloadMidiLink(songID, url);
         }
 
         private void SendEventGetMidiFail(string songID, string reason)
         {
             Utilities.OnTrace("Trigger SendEventGetMidiFail");
             if (!isValidSDK()) return;
-            interstitialProviders.SendEventGetMidiFail(songID, reason);
+            provider.SendEventGetMidiFail(songID, reason);
         }
 
         private void OnApplicationFocus(bool hasFocus)
         {
-            if (hasFocus && interstitialProviders.IsInitReady() && Utilities.IsIOSorAndroid && !Utilities.IsUnityEditor)
+            if (hasFocus && provider.IsInitReady() && Utilities.IsIOSorAndroid && !Utilities.IsUnityEditor)
             {
-                StartCoroutine(interstitialProviders.Initialize(OnCompleteInit, keyAcm, urlGetConfig));
+                StartCoroutine(provider.Initialize(OnCompleteInit, keyAcm, urlGetConfig));
             }
         }
 
