@@ -55,8 +55,7 @@ namespace Evvezo.ACM
             }
             else if (Utilities.IsUnityEditor)
             {
-                var adsvertisingId = "editor";
-                GetFileConfig(onInitComplete, keyAcm, urlGetConfig, adsvertisingId);
+                GetFileConfig(onInitComplete, keyAcm, urlGetConfig, "editor");
             }
             yield return new WaitForSeconds(1f);
         }
@@ -262,8 +261,7 @@ namespace Evvezo.ACM
             dr.device_ip = SingletonAcm<EventData>.Instance.GetDeviceIp();
             dr.device_info = SingletonAcm<EventData>.Instance.GetDeviceInfo();
             dr.device_advertising_id = DeviceAdvertisingId;
-            long milliseconds = (long)((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0)).TotalMilliseconds);
-            dr.device_ts = milliseconds;
+            dr.device_ts = (long)((DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0)).TotalMilliseconds);
             return dr;
         }
 
@@ -274,13 +272,13 @@ namespace Evvezo.ACM
             if (canFireEvent())
             {
                 Utilities.OnTrace("SendEventSongRequest");
-                DataSongRequest dataFail = new DataSongRequest()
+                DataSongRequest dataEvent = new DataSongRequest()
                 {
                     event_name = EventCallback.song_request,
                     song_id = songID,
                     dataRequest = SetDataRequest()
                 };
-                string textJson = JsonUtility.ToJson(dataFail);
+                string textJson = JsonUtility.ToJson(dataEvent);
 
                 RequestEventApi(textJson);
             }
