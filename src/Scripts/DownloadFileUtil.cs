@@ -184,16 +184,16 @@ namespace Evvezo.ACM
                 var callBackSuccess = GetRequestResult(url);
                 if (callBackSuccess != null)
                 {
-                    var responeHeacher = www.GetResponseHeaders();
+                    var responseHeaders = www.GetResponseHeaders();
                     ExtraInfoDownload extraInfo = new ExtraInfoDownload(www, timeDownload, retryCount);
                     callBackSuccess(extraInfo);
                     RemoveMapping(url);
 
                     if (typeCacheHeader == TypeCacheHeader.Cache)
                     {
-                        if (responeHeacher.ContainsKey(LAST_MODIFIED))
+                        if (responseHeaders.ContainsKey(LAST_MODIFIED))
                         {
-                            PlayerPrefs.SetString(LAST_MODIFIED, responeHeacher[LAST_MODIFIED]);
+                            PlayerPrefs.SetString(LAST_MODIFIED, responseHeaders[LAST_MODIFIED]);
                         }
                     }
                 }
