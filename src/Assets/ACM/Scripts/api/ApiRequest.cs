@@ -42,9 +42,7 @@ namespace Evvezo.ACM
             : this(url, method)
         {
 
-            string postData = data;
-
-            byte[] byteArray = Encoding.UTF8.GetBytes(postData);
+            byte[] byteArray = Encoding.UTF8.GetBytes(data);
 
             request.ContentType = "application/x-www-form-urlencoded";
 
