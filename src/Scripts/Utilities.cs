@@ -69,8 +69,7 @@ namespace Evvezo.ACM
 	    // Tách riêng tên file ra từ đường link
 		public static string GetLocalFileName(string urlSongData)
 		{
-			var fileNameLocal = Path.GetFileName(urlSongData);
-		    return fileNameLocal;
+		    return Path.GetFileName(urlSongData);
         }
 
 	    //Kiểm tra xem file ngoài streamingAsset đã load về hay chưa
@@ -81,8 +80,7 @@ namespace Evvezo.ACM
 			if (IsFileExist(fileNameLocal))
 			{
                 var fileData = LoadFile(GetWritablePath(fileNameLocal), true);
-			    var jsonData = Encoding.UTF8.GetString(fileData);
-                return jsonData;
+                return Encoding.UTF8.GetString(fileData);
             }
 
 			var jsonFile = "";
@@ -188,13 +186,13 @@ namespace Evvezo.ACM
 			}
 			
 			var currentTick = DateTime.Now.Ticks;
-			var prevTick = (long)0;
+			long prevTick = 0;
 			if (dicSaveTime.ContainsKey(filePath))
 			{
 				prevTick = dicSaveTime[filePath];
 			}
 
-			var timeUnit = 10000000; //10000000 ticks = 1 s;
+			var timeUnit = TimeSpan.TicksPerSecond; //10000000 ticks = 1 s;
 			//Save cached neu delta time > 1s hoac prevTime > currentTime - > luu lan dau tien
 			if (currentTick - prevTick > timeUnit || prevTick > currentTick)
 			{
