@@ -1,4 +1,5 @@
 using ACM.Persistance.Entities;
+using Evvezo.ACM;
 using iBoxDB.LocalServer;
 using UnityEngine;
 
@@ -20,7 +21,7 @@ namespace ACM.Persistance.Helpers
 			var db = new DB(dbNumber);
 
 			db.GetConfig()
-				.EnsureTable<RequestEntity>("Request", "Id");
+				.EnsureTable<RequestEntity>(EventData.REQUEST_TABLE_NAME, "Id");
 
 			return db;
 		}
