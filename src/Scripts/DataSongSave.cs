@@ -1,6 +1,5 @@
 using iBoxDB.LocalServer;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 
 namespace Evvezo.ACM
 {

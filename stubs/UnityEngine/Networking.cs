@@ -246,18 +246,3 @@ namespace UnityEngine
         }
     }
 }
-
-// Namespaces that the SDK's scripts import and use nothing of.
-namespace UnityEngineInternal
-{
-    internal static class Imported
-    {
-    }
-}
-
-namespace UnityEngine.SocialPlatforms
-{
-    internal static class Imported
-    {
-    }
-}
